@@ -38,7 +38,7 @@ namespace WpfApp1
                 var licenseManager = new LicenseManager();
                 var result = await licenseManager.CheckStartupAsync();
 
-                if (result.State == LicenseState.Valid)
+                if (result.State == LicenseState.Activated)
                 {
                     OpenMainWindow();
                     return;

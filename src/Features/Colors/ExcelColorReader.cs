@@ -106,7 +106,7 @@ namespace WpfApp1.Features.Colors
                                                 // Characters(start, length) picks one character, so
                                                 // runs in different colors inside one cell are each
                                                 // registered.
-                                                chars = cell[c, 1];
+                                                chars = cell.Characters[c, 1];
                                                 font = chars.Font;
 
                                                 AddFontColor(font);

@@ -39,7 +39,7 @@ public class FontCatalog
         Items.Clear();
 
         foreach (var family in
-            Fonts.SystemFontFamilies)
+            System.Windows.Media.Fonts.SystemFontFamilies)
         {
             // A family whose typefaces throw is skipped whole, so a failing font drops out of the
             // catalog silently.

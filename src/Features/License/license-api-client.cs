@@ -24,7 +24,7 @@ namespace WpfApp1.Features.License
             // TaskCanceledException, which LicenseManager catches around verification.
             _httpClient = new HttpClient
             {
-                BaseAddress = new Uri(BaseUrl)
+                BaseAddress = new Uri(Environment.GetEnvironmentVariable("LICENSE_API_BASE_URL") ?? BaseUrl)
             };
         }
 
@@ -263,5 +263,25 @@ namespace WpfApp1.Features.License
         public string TransactionId { get; set; } = "";
 
         public string CheckoutUrl { get; set; } = "";
+    }
+
+    internal sealed class VerifyRequest
+    {
+        public string ProductCode { get; set; } = "";
+
+        public string LicenseKey { get; set; } = "";
+
+        public string MachineId { get; set; } = "";
+
+        public string Language { get; set; } = "ja";
+    }
+
+    public sealed class VerifyResponse
+    {
+        public bool Success { get; set; }
+
+        public string Message { get; set; } = "";
+
+        public string Status { get; set; } = "";
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 using WpfApp1.Features.Common;
 
 namespace WpfApp1.Features.Tables

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 using WpfApp1.Features.ExcelInterop;
 
 namespace WpfApp1.Features.Tables

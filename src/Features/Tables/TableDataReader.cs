@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using WpfApp1.Features.ExcelInterop;
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace WpfApp1.Features.Tables
 {

@@ -1,0 +1,7 @@
+namespace WpfApp1.Features.Common;
+
+public enum AppLanguage
+{
+    Japanese,
+    English
+}

@@ -1,0 +1,10 @@
+namespace WpfApp1.Features.Common;
+
+public enum LeadingUnit
+{
+    Point,
+    Q,
+    H,
+    Millimeter,
+    Inch
+}

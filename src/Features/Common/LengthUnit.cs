@@ -1,0 +1,8 @@
+namespace WpfApp1.Features.Common;
+
+public enum LengthUnit
+{
+    Millimeter,
+    Inch,
+    Point
+}

@@ -1,0 +1,10 @@
+namespace WpfApp1.Features.License
+{
+    public enum LicenseState
+    {
+        Trial,
+        Expired,
+        Activated,
+        Revoked
+    }
+}
