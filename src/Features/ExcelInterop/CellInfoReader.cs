@@ -163,7 +163,7 @@ public class CellInfoReader(
     /// </summary>
     /// <param name="cell">Excel セル情報</param>
     /// <returns>WordML の段落インデント属性文字列</returns>
-    private string GetParagraphIndentAttributes(CellInfo cell)
+    internal static string GetParagraphIndentAttributes(CellInfo cell)
     {
         if (cell.IndentLevel <= 0)
         {
