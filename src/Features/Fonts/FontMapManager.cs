@@ -141,7 +141,10 @@ public class FontMapManager
                item.ExcelFontSize == fontSize;
     }
 
-    private static string GetStyleName(bool bold, bool italic)
+    /// <summary>
+    /// "Regular", "Bold", "Italic" or "Bold Italic".
+    /// </summary>
+    internal static string GetStyleName(bool bold, bool italic)
     {
         if (bold && italic)
             return "Bold Italic";

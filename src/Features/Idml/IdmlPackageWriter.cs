@@ -219,7 +219,7 @@ namespace WpfApp1.Features.Idml
 
         private void AppendRun(StringBuilder sb, CharacterRun run, List<FontWarningItem> fontsUsed)
         {
-            string excelStyle = StyleName(run.Bold, run.Italic);
+            string excelStyle = FontMapManager.GetStyleName(run.Bold, run.Italic);
             string font = run.FontName;
             string style = excelStyle;
             double size = run.FontSize;
@@ -315,17 +315,6 @@ namespace WpfApp1.Features.Idml
                 "C=0 M=0 Y=0 K=0" => "Paper",
                 _ => colorName
             });
-        }
-
-        private static string StyleName(bool bold, bool italic)
-        {
-            if (bold && italic)
-                return "Bold Italic";
-
-            if (bold)
-                return "Bold";
-
-            return italic ? "Italic" : "Regular";
         }
 
         private static string Bool(bool value) => value ? "true" : "false";
