@@ -46,7 +46,7 @@ namespace WpfApp1.Tests
         }
 
         [Fact]
-        public async Task Activate_AgainstStandIn_ReturnsRefusal_AndStoresNoLicence()
+        public async Task ActivateAndRelease_AgainstStandIn_ReturnRefusal_AndChangeNoLicence()
         {
             await using var server = RefusingLicenseServer.Build(["--urls", "http://127.0.0.1:0"]);
             await server.StartAsync().WaitAsync(TimeSpan.FromSeconds(30));
@@ -63,6 +63,14 @@ namespace WpfApp1.Tests
                 Assert.Equal("refused", response.Status);
                 Assert.Contains("refuses every request", response.Message);
                 Assert.False(_storage.HasLicense());
+
+                // A refused release leaves the stored licence in place.
+                _storage.SaveLicense("stored.licence");
+                var release = await new LicenseManager().ReleaseAsync("PURCHASE-ID").WaitAsync(TimeSpan.FromSeconds(30));
+
+                Assert.False(release.Success);
+                Assert.Contains("refuses every request", release.Message);
+                Assert.True(_storage.HasLicense());
             }
             finally
             {
