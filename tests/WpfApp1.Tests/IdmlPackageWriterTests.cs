@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using WpfApp1.Features.Colors;
 using WpfApp1.Features.Common;
@@ -53,7 +54,7 @@ public class IdmlPackageWriterTests
         };
     }
 
-    private static IdmlPackageWriter Writer(InDesignSettings settings)
+    private static IdmlPackageWriter Writer(InDesignSettings settings, ColorManager? colors = null)
     {
         var fonts = new FontMapManager();
         fonts.Items.Add(new FontMapItem
@@ -67,7 +68,7 @@ public class IdmlPackageWriterTests
             SizeUnit = "Q"
         });
 
-        return new IdmlPackageWriter(fonts, new ColorManager(), settings);
+        return new IdmlPackageWriter(fonts, colors ?? new ColorManager(), settings);
     }
 
     [Fact]
@@ -115,15 +116,20 @@ public class IdmlPackageWriterTests
     }
 
     [Fact]
-    public void WritePackage_ReplacesOlderFile_MimetypeFirstAndStored_DeletesWorkFolder()
+    public void WritePackage_ReplacesOlderFile_MimetypeFirstAndStored_DeletesWorkFolder_NamesOnlyDefinedSwatches()
     {
         string output = Path.Combine(TestEnvironment.DataHome, "out-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(output);
         string older = Path.Combine(output, "Book_Sheet1.idml");
         File.WriteAllText(older, "older");
 
-        string path = Writer(new InDesignSettings()).WritePackage(
-            Path.Combine("in", "Book.xlsx"), output, SmallGrid(), [30, 30], [5, 5], "Sheet1", []);
+        var grid = SmallGrid();
+        grid[0, 0].Runs[0].FillColorName = "C=100 M=100 Y=100 K=100";
+        var colors = new ColorManager();
+        colors.Colors.AddRange([new() { C = 10 }, new() { M = 50 }, new() { C = 100, M = 100, Y = 100, K = 100 }]);
+
+        string path = Writer(new InDesignSettings(), colors).WritePackage(
+            Path.Combine("in", "Book.xlsx"), output, grid, [30, 30], [5, 5], "Sheet1", []);
 
         Assert.Equal(older, path);
         byte[] bytes = File.ReadAllBytes(path);
@@ -134,7 +140,13 @@ public class IdmlPackageWriterTests
         using (var zip = ZipFile.OpenRead(path))
         {
             using var story = new StreamReader(zip.GetEntry("Stories/Story_u100.xml")!.Open());
-            Assert.Contains("<Table Self=\"uTable\"", story.ReadToEnd());
+            string storyXml = story.ReadToEnd();
+            Assert.Contains("<Table Self=\"uTable\"", storyXml);
+
+            using var graphic = zip.GetEntry("Resources/Graphic.xml")!.Open();
+            var defined = XDocument.Load(graphic).Descendants("Color").Select(c => (string)c.Attribute("Self")!).ToHashSet();
+            Assert.Contains("Color/Registration", storyXml);
+            Assert.All(Regex.Matches(storyXml, "\"(Color/[^\"]+)\"").Select(m => m.Groups[1].Value), name => Assert.Contains(name, defined));
         }
 
         Assert.Empty(Directory.GetFileSystemEntries(AppPaths.Temp));

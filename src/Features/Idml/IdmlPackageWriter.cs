@@ -305,7 +305,8 @@ namespace WpfApp1.Features.Idml
 
         /// <summary>
         /// The swatch of a ColorManager colour name. ReplaceGraphicColors adds no swatch whose CMYK
-        /// equals the template's Black or Paper, so those two values name the template's swatches.
+        /// equals the template's Black, Paper or Registration, so those three values name the template's
+        /// swatches.
         /// </summary>
         private static string Swatch(string colorName)
         {
@@ -313,6 +314,7 @@ namespace WpfApp1.Features.Idml
             {
                 "C=0 M=0 Y=0 K=100" => "Black",
                 "C=0 M=0 Y=0 K=0" => "Paper",
+                "C=100 M=100 Y=100 K=100" => "Registration",
                 _ => colorName
             });
         }
