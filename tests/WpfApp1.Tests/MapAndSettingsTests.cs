@@ -29,15 +29,19 @@ public class MapAndSettingsTests
         var path = Path.Combine(TestEnvironment.DataHome, "borderWeightMap-preset.json");
         var preset = new BorderWeightMapManager(path);
         preset.AddIfMissing("DashDot", "Thick", "一点鎖線（太）");
+        preset.AddIfMissing("Dotted", "Thin", "点線（細）");
         preset.Items[0].Mm = 0.8;
+        preset.Items[1].Mm = 0.3;
         preset.Save(path);
 
         var manager = new BorderWeightMapManager(path);
         manager.AddIfMissing("DashDot", "Thick", "一点鎖線（太）");
         manager.AddIfMissing("DashDot", "Thick", "一点鎖線（太）");
         manager.AddIfMissing("Solid", "Thin", "実線（細）");
+        manager.AddIfMissing("Dotted", "Thin", "点線（細）", preset.Items);
 
-        Assert.Equal(2, manager.Items.Count);
+        Assert.Equal(3, manager.Items.Count);
+        Assert.Equal(0.3, manager.GetMm("Dotted", "Thin"));
         Assert.Equal("一点鎖線", manager.Items[0].LineType);
         Assert.Equal(0.1, manager.GetMm("DashDot", "Thick"));
         manager.ApplyPreset(path);

@@ -63,8 +63,8 @@ namespace WpfApp1.Features.Borders
                 return 0.1;
             }
 
-            // A zero or negative width also falls back to 0.1 mm. New entries start at Mm = 0, so
-            // they read as 0.1 until a real width is set.
+            // A zero or negative width also falls back to 0.1 mm. New entries with no preset width
+            // start at Mm = 0, so they read as 0.1 until a real width is set.
             if (item.Mm <= 0)
             {
                 return 0.1;
@@ -104,7 +104,8 @@ namespace WpfApp1.Features.Borders
                     "DashDotDot" => "二点鎖線",
                     _ => "実線"
                 },
-                Mm = 0
+                // A matching preset gives the new entry its width; without one it starts at 0.
+                Mm = presetItem?.Mm ?? 0
             };
             Items.Add(newItem);
         }

@@ -38,7 +38,7 @@ public class ExcelProcessManager
         {
             try
             {
-                var process = Process.GetProcessById(processId);
+                using var process = Process.GetProcessById(processId);
                 if (!process.HasExited)
                 {
                     process.Kill();

@@ -41,8 +41,8 @@ public class FontCatalog
         foreach (var family in
             System.Windows.Media.Fonts.SystemFontFamilies)
         {
-            // A family whose typefaces throw is skipped whole, so a failing font drops out of the
-            // catalog silently.
+            // When a typeface of a family throws, the typefaces read before it stay and the rest of
+            // the family drops out of the catalog silently.
             try
             {
                 foreach (var typeface in family.GetTypefaces())

@@ -143,8 +143,10 @@ namespace WpfApp1.Features.Settings
             }
 
             // Checked before moving so an existing target reports the localized message instead of
-            // the exception from Directory.Move.
-            if (Directory.Exists(destination))
+            // the exception from Directory.Move. A name differing only in letter case is the source
+            // folder itself on a case-insensitive file system, so Directory.Move may rename it.
+            if (Directory.Exists(destination) &&
+                (source == destination || !string.Equals(source, destination, StringComparison.OrdinalIgnoreCase)))
             {
                 throw new IOException(
                     string.Format(App.LanguageManager["Error.PresetAlreadyExists"], newName));
