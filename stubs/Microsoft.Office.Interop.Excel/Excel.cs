@@ -171,13 +171,4 @@ namespace Microsoft.Office.Interop.Excel
         xlThick = 4,
         xlMedium = -4138
     }
-
-    public enum XlApplicationInternational
-    {
-        xlCountryCode = 1,
-        xlCountrySetting = 2,
-        xlDecimalSeparator = 3,
-        xlThousandsSeparator = 4,
-        xlListSeparator = 5
-    }
 }

@@ -162,20 +162,20 @@ namespace WpfApp1.Features.Borders
 
             switch (value)
             {
-                case 1:
+                case (int)Excel.XlLineStyle.xlContinuous:
                     return "";
 
-                case -4118:
+                case (int)Excel.XlLineStyle.xlDot:
                     return "Canned Dotted";
 
-                case -4115:
+                case (int)Excel.XlLineStyle.xlDash:
                     return "Canned Dashed 3x2";
 
-                case 4:
+                case (int)Excel.XlLineStyle.xlDashDot:
                     return "一点鎖線";
-                case 5:
+                case (int)Excel.XlLineStyle.xlDashDotDot:
                     return "二点鎖線";
-                case -4119:
+                case (int)Excel.XlLineStyle.xlDouble:
                     return "ThinThin";
                 default:
                     return "";

@@ -153,30 +153,29 @@ namespace WpfApp1.Features.Colors
         }
 
         /// <summary>
-        /// OLE colors are 0x00BBGGRR: the low byte is red and the high byte blue, so the variables
-        /// named b and r hold red and blue; the same order is passed to both AddColor and
-        /// GetColorName, keeping lookups consistent.
+        /// OLE colors are 0x00BBGGRR: the low byte is red and the high byte blue; the same order is
+        /// passed to both AddColor and GetColorName, keeping lookups consistent.
         /// </summary>
         public string GetColorNameFromOleColor(object oleColor)
         {
             int c = Convert.ToInt32(oleColor);
 
-            int b = (c & 0xff);
+            int r = (c & 0xff);
             int g = (c >> 8) & 0xff;
-            int r = (c >> 16) & 0xff;
+            int b = (c >> 16) & 0xff;
 
-            return colorManager.GetColorName(b, g, r);
+            return colorManager.GetColorName(r, g, b);
         }
 
         private void AddColorFromOleColor(object oleColor)
         {
             int c = Convert.ToInt32(oleColor);
 
-            int b = (c & 0xff);
+            int r = (c & 0xff);
             int g = (c >> 8) & 0xff;
-            int r = (c >> 16) & 0xff;
+            int b = (c >> 16) & 0xff;
 
-            colorManager.AddColor(b, g, r);
+            colorManager.AddColor(r, g, b);
         }
 
         // フォントの色を RGB に変換して、登録済みの色名を返す。
@@ -186,11 +185,11 @@ namespace WpfApp1.Features.Colors
             {
                 int c = Convert.ToInt32(font.Color);
 
-                int b = (c & 0xff);
+                int r = (c & 0xff);
                 int g = (c >> 8) & 0xff;
-                int r = (c >> 16) & 0xff;
+                int b = (c >> 16) & 0xff;
 
-                return colorManager.GetColorName(b, g, r);
+                return colorManager.GetColorName(r, g, b);
             }
             catch
             {
@@ -204,11 +203,11 @@ namespace WpfApp1.Features.Colors
             {
                 int c = Convert.ToInt32(font.Color);
 
-                int b = (c & 0xff);
+                int r = (c & 0xff);
                 int g = (c >> 8) & 0xff;
-                int r = (c >> 16) & 0xff;
+                int b = (c >> 16) & 0xff;
 
-                colorManager.AddColor(b, g, r);
+                colorManager.AddColor(r, g, b);
             }
             catch
             {
@@ -282,19 +281,19 @@ namespace WpfApp1.Features.Colors
         {
             try
             {
-                // A LineStyle of -4142 means no line is drawn, so its Color is ignored.
-                if (Convert.ToInt32(border.LineStyle) == -4142)
+                // A border with no line style has no drawn line, so its Color is ignored.
+                if (Convert.ToInt32(border.LineStyle) == (int)Excel.XlLineStyle.xlLineStyleNone)
                 {
                     return;
                 }
 
                 int c = Convert.ToInt32(border.Color);
 
-                int b = (c & 0xff);
+                int r = (c & 0xff);
                 int g = (c >> 8) & 0xff;
-                int r = (c >> 16) & 0xff;
+                int b = (c >> 16) & 0xff;
 
-                colorManager.AddColor(b, g, r);
+                colorManager.AddColor(r, g, b);
             }
             catch
             {

@@ -19,10 +19,9 @@ public sealed class LanguageManager
     {
         get
         {
-            string value;
             // A missing key returns the key itself, so a gap in a translation shows its key
             // instead of throwing.
-            return _texts.TryGetValue(key, out value) ? value : key;
+            return _texts.TryGetValue(key, out var value) ? value : key;
         }
     }
 

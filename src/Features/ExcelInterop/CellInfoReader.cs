@@ -159,10 +159,10 @@ public class CellInfoReader(
     }
 
     /// <summary>
-    /// Excel から取得したセルインデント設定を WordML の段落インデントへ変換する
+    /// Excel から取得したセルインデント設定を IDML の段落インデントへ変換する
     /// </summary>
     /// <param name="cell">Excel セル情報</param>
-    /// <returns>WordML の段落インデント属性文字列</returns>
+    /// <returns>IDML の段落インデント属性文字列</returns>
     internal static string GetParagraphIndentAttributes(CellInfo cell)
     {
         if (cell.IndentLevel <= 0)
@@ -184,14 +184,14 @@ public class CellInfoReader(
         }
 
         // 1レベルあたり フォントサイズ分の幅とする（一般的な行頭インデント）
-        var indentPixels = cell.IndentLevel * fsPt;
+        var indentPt = cell.IndentLevel * fsPt;
 
         switch (cell.HorizontalAlignment)
         {
             case "LEFT":
-                return $"LeftIndent=\"{indentPixels}\" ";
+                return $"LeftIndent=\"{indentPt}\" ";
             case "RIGHT":
-                return $"RightIndent=\"{indentPixels}\" ";
+                return $"RightIndent=\"{indentPt}\" ";
             // Centred, general and unknown alignments get no indent.
             default:
                 return "";

@@ -1,5 +1,4 @@
 using WpfApp1.Features.Common;
-using XlApplicationInternational = Microsoft.Office.Interop.Excel.XlApplicationInternational;
 
 namespace WpfApp1.Features.ExcelInterop;
 

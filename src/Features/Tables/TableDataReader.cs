@@ -17,19 +17,19 @@ namespace WpfApp1.Features.Tables
         }
 
         /// <summary>
-        /// rowCount and colCount are the last sheet row and column, inclusive, not counts. Example:
-        /// dataStartRow 2 and rowCount 5 give 4 rows in the array.
+        /// lastRow and lastCol are the last sheet row and column, inclusive. Example: dataStartRow 2
+        /// and lastRow 5 give 4 rows in the array.
         /// </summary>
-        public CellInfo[,] Read(Worksheet ws, int dataStartRow, int dataStartCol, int rowCount, int colCount)
+        public CellInfo[,] Read(Worksheet ws, int dataStartRow, int dataStartCol, int lastRow, int lastCol)
         {
-            var rows = rowCount - dataStartRow + 1;
-            var cols = colCount - dataStartCol + 1;
+            var rows = lastRow - dataStartRow + 1;
+            var cols = lastCol - dataStartCol + 1;
 
             var cellInfos = new CellInfo[rows, cols];
 
-            for (var row = dataStartRow; row <= rowCount; row++)
+            for (var row = dataStartRow; row <= lastRow; row++)
             {
-                for (var col = dataStartCol; col <= colCount; col++)
+                for (var col = dataStartCol; col <= lastCol; col++)
                 {
                     var rIndex = row - dataStartRow;
                     var cIndex = col - dataStartCol;
