@@ -187,7 +187,7 @@ namespace WpfApp1.Views
             }
         }
 
-        // ---- 1. Folders ----
+        // ---- Folders ----
 
         private void InputFolderTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -236,7 +236,7 @@ namespace WpfApp1.Views
             return CheckFolder(_appSettings.InputFolder, "MainWindow.InputFolderRequired", "MainWindow.InputFolderNotFound");
         }
 
-        // ---- 2. Language ----
+        // ---- Language ----
 
         private void LanguageComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -251,7 +251,7 @@ namespace WpfApp1.Views
             ApplyLanguage();
         }
 
-        // ---- 3. Presets ----
+        // ---- Presets ----
 
         /// <summary>
         /// Lists the presets and loads the named one, or Basic when it is no longer there.
@@ -490,7 +490,7 @@ namespace WpfApp1.Views
             StatusTextBlock.Text = App.LanguageManager["MainWindow.BasicRepaired"];
         }
 
-        // ---- 4. Analysis, 7. Convert ----
+        // ---- Analysis and convert ----
 
         /// <summary>
         /// Made from the current managers and controls each time, so every run uses what is shown.
@@ -636,7 +636,7 @@ namespace WpfApp1.Views
             await RunWorkAsync(() => converter.Run(inputFolder, outputFolder));
         }
 
-        // ---- 4. Colour preview ----
+        // ---- Colour preview ----
 
         private void ColorGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -675,7 +675,7 @@ namespace WpfApp1.Views
             }
         }
 
-        // ---- 4. Font styles, 8. Font refresh ----
+        // ---- Font styles and font refresh ----
 
         /// <summary>
         /// A changed IDML font gets the styles of that font; the style list is read again when the
@@ -731,7 +731,7 @@ namespace WpfApp1.Views
             ShowItems(FontGrid, _fontMapManager.Items);
         }
 
-        // ---- 6. Excel settings ----
+        // ---- Excel settings ----
 
         private void SizeRowColumnCheckBox_Click(object sender, RoutedEventArgs e)
         {
@@ -739,7 +739,7 @@ namespace WpfApp1.Views
             SaveAppSettings();
         }
 
-        // ---- 9. Licence release ----
+        // ---- Licence release ----
 
         private async void ReleaseLicense_Click(object sender, RoutedEventArgs e)
         {

@@ -144,7 +144,7 @@ namespace WpfApp1.Features.Idml
             }
 
             // ==========================
-            // ① 点鎖線・二点鎖線 DashedStrokeStyle を必ず確保
+            // 点鎖線・二点鎖線 DashedStrokeStyle を必ず確保
             // ==========================
 
             var strokeStyleBuilder = new StringBuilder();
@@ -205,9 +205,9 @@ namespace WpfApp1.Features.Idml
             // Widths are in millimetres and are converted to points per column before summing. A
             // zero or negative width counts as 20 mm (56.69291 pt) and a zero or negative height
             // as 4 mm (11.33858 pt), so empty columns or rows still take up space.
-            double tableWidthMm = widths.Sum(
+            double tableWidthPt = widths.Sum(
                 w => ToPt(w <= 0 ? 20.0 : w));
-            double tableHeightMm = heights.Sum(
+            double tableHeightPt = heights.Sum(
                 h => ToPt(h <= 0 ? 4.0 : h));
 
             // 外周の枠線幅を考慮して全体サイズを広げる
@@ -249,12 +249,12 @@ namespace WpfApp1.Features.Idml
             }
 
             // InDesign の stroke は中央線が境界のため、外側にはみ出す分だけ半分拡張
-            tableWidthMm += maxLeftPt / 2.0 + maxRightPt / 2.0;
-            tableHeightMm += maxTopPt / 2.0 + maxBottomPt / 2.0;
+            tableWidthPt += maxLeftPt / 2.0 + maxRightPt / 2.0;
+            tableHeightPt += maxTopPt / 2.0 + maxBottomPt / 2.0;
 
             // ダメ押しでさらに少しだけ広げる
-            tableWidthMm += 10.0;
-            tableHeightMm += 10.0;
+            tableWidthPt += 10.0;
+            tableHeightPt += 10.0;
 
             foreach (var spreadPath in spreadPaths)
             {
@@ -265,7 +265,7 @@ namespace WpfApp1.Features.Idml
                 if (!xml.Contains("ParentStory=\"" + storySelf + "\""))
                     continue;
 
-                xml = ResizeParentStoryFrame(xml,tableWidthMm,tableHeightMm,storySelf,20.0,20.0);              
+                xml = ResizeParentStoryFrame(xml,tableWidthPt,tableHeightPt,storySelf,20.0,20.0);              
 
                 File.WriteAllText(spreadPath, xml);
             }
@@ -385,7 +385,7 @@ namespace WpfApp1.Features.Idml
             string oldPref = prefMatch.Value;
             string newPref = oldPref;
 
-            // ① 自動サイズ調整を「高さと幅を自動」（HeightAndWidth）にする
+            // 自動サイズ調整を「高さと幅を自動」（HeightAndWidth）にする
             if (Regex.IsMatch(newPref, @"\bAutoSizingType=""[^""]*"""))
             {
                 newPref = Regex.Replace(

@@ -182,7 +182,7 @@ namespace WpfApp1.Features.Settings
         {
             return RequiredFileNames
                 .Where(fileName => !File.Exists(Path.Combine(folderPath, fileName)))
-                .ToList()!;
+                .ToList();
         }
 
         /// <summary>
